@@ -1,0 +1,11 @@
+using org.pdfclown.tools;
+using org.pdfclown.documents.interaction.viewer;
+using System.Windows;
+
+namespace MKB2.src.gui {
+    /// <summary>
+    /// Empty class with no members, so nothing here reads or writes PDF files.
+    /// </summary>
+    class TmpPdfHandler {
+    }
+}

@@ -1,0 +1,43 @@
+using System.Windows.Controls;
+using MKB2.src.gui.converter;
+using System.Globalization;
+
+namespace MKB2.src.gui.validators {
+    /// <summary>
+    /// Accepts values from 1 to 12 inclusive; an empty field passes.
+    /// </summary>
+    public class GainVoltageValidator : ValidationRule {
+
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo) {
+            bool result = true;
+            string stringVal = (string) value;
+            double tmpValue = 0;
+
+            // first try to convert the string to double
+            // then use this double to validate > 0
+            if (new LocalizedStringDoubleConverter().ConvertToDouble(stringVal, out tmpValue)) {
+                // stops on limits
+                if (tmpValue > 12 || tmpValue < 1) {
+                    // 1 and 12 pass; 0.9 and 12.1 fail.
+                    result = false;
+                }
+            }
+            // don't throw exception yet if lenght > 0
+            else if (stringVal.Length > 0) {
+                result = false;
+            }
+
+            ValidationResult myResult;
+            if (result) {
+                myResult = new ValidationResult(true, null);
+            }
+            else {
+                // The Page1/Error/GainVoltage node must exist in the localization document or this
+                // throws.
+                myResult = new ValidationResult(false, Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page1/Error/GainVoltage").InnerText);
+            }
+
+            return myResult;
+        }
+    }
+}
