@@ -187,7 +187,7 @@ namespace MKB2.src.gui
             String dualSided = "";
 
             // Any storage value other than SingleSided is labelled DualSided.
-            if (mkb.Storage == StorageType.SingleSided)
+            if (mkb.Storage == Storage.singleSided)
             {
                 dualSided = xmlDataProvider.Document.SelectSingleNode(xmlDataProvider.XPath + "/Page1/RadioButton/Storage/SingleSided").InnerText;
             }

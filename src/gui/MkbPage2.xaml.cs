@@ -152,7 +152,7 @@ namespace MKB2.src.gui
             List<Sensor> list = allSensorList.Items.Where(p => p.MinForcePerSensor <= Math.Abs(myMkb.TotalForce) && p.MaxForcePerSensor >= Math.Abs(myMkb.TotalForce)).ToList();
 
             // Any Storage value other than SingleSided is treated as dual-sided.
-            if (myMkb.Storage == Storage.SingleSided)
+            if (myMkb.Storage == Storage.singleSided)
             {
                 ret = list.Where(p => p.SingleSided == true).ToList();
             }

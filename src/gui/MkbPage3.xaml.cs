@@ -4,11 +4,9 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using MKB2.src.localization;
 using Ookii.Dialogs.Wpf;
 using MKB2.src.helper;
 using System.Text;
-using MKB2.src.data;
 
 namespace MKB2.src.gui {
     /// <summary>

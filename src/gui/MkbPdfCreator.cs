@@ -345,7 +345,7 @@ namespace MKB2.src.gui
       {
           string storageData = "";
           // Any winder value other than Single is printed as the dual-sided text.
-          if (mkb.Storage == MkbWinder.Single)
+          if (mkb.Storage == Storage.singleSided)
               storageData = Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page1/RadioButton/Storage/SingleSided").InnerText;
           else
               storageData = Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page1/RadioButton/Storage/DualSided").InnerText;

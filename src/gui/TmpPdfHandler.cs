@@ -1,4 +1,3 @@
-using org.pdfclown.tools;
 using org.pdfclown.documents.interaction.viewer;
 using System.Windows;
 

@@ -5,7 +5,7 @@ namespace MKB2.src.gui.sensorlistreader {
     /// A source of the sensor catalogue; GetVersion may need to be called first, as
     /// LocalCacheSensorListReader requires.
     /// </summary>
-    public interface ISensorListReader {
+    public interface ISensorListReader : MKB2.src.ISensorListReader {
         SensorList ReadLocalizedSensorList();
         int GetVersion();
     }
