@@ -113,16 +113,19 @@ namespace MKB2.src.persistence
         {
             mkb.IncomingAngle.Value = mkbPersistence.IncomingAngle;
             mkb.OutgoingAngle.Value = mkbPersistence.OutgoingAngle;
-            mkb.MeasureAngle.Value = mkbPersistence.MeasureAngle;
+            // The block position goes first, since it may forbid the saved direction; the
+            // direction then goes before the angle, since a fixed direction keeps the angle
+            // read-only and only Custom lets the saved angle in.
+            mkb.BlockPosition = (BlockPosition)Enum.Parse(typeof(BlockPosition), mkbPersistence.BlockPosition);
             // Enum.Parse is case-sensitive here and throws on an unknown or missing name, so a
             // file with a renamed member aborts the load partway, with earlier fields already
             // overwritten.
             mkb.MeasureDirectionType = (MeasureDirectionType)Enum.Parse(typeof(MeasureDirectionType), mkbPersistence.MeasureDirectionType);
+            mkb.MeasureAngle.Value = mkbPersistence.MeasureAngle;
             mkb.Tension = mkbPersistence.Tension;
             mkb.RollWeight = mkbPersistence.RollWeight;
             mkb.RollWeightType = (RollWeightType)Enum.Parse(typeof(RollWeightType), mkbPersistence.RollWeightType);
             mkb.Storage = (Storage)Enum.Parse(typeof(Storage), mkbPersistence.Storage);
-            mkb.BlockPosition = (BlockPosition)Enum.Parse(typeof(BlockPosition), mkbPersistence.BlockPosition);
             mkb.SensorFactor = mkbPersistence.SensorFactor;
             mkb.SensorNominalPower = mkbPersistence.SensorNominalPower;
             mkb.GainVoltage = mkbPersistence.GainVoltage;
