@@ -124,16 +124,15 @@ namespace MKB2.src.gui
         private void Validation_Error(object sender, ValidationErrorEventArgs e)
         {
             String errorMessage = e.Error.ErrorContent.ToString();
+            // Keyed by the error itself: WPF raises Added for a control's new error before
+            // Removed for its old one, so each Removed takes out exactly the error it names.
             if (e.Action == ValidationErrorEventAction.Removed)
             {
-                myErrorDict.Remove(sender);
+                myErrorDict.Remove(e.Error);
             }
             else
             {
-                // Each sender holds at most one message. Dictionary.Add throws on a second Added
-                // for the same control before its Removed, and Remove on a missing key does
-                // nothing.
-                myErrorDict.Add(sender, errorMessage);
+                myErrorDict[e.Error] = errorMessage;
             }
 
             // Both properties are computed from myErrorDict, so both are raised after every change
