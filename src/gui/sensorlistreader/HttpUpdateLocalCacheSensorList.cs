@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net;
+using System.Configuration;
 using System.IO;
 using System.Xml.Serialization;
 using System.Windows;
@@ -17,7 +18,11 @@ namespace MKB2.src.gui.sensorlistreader {
         /// Timeout in milliseconds, used for both the connect and the read of the version request.
         /// </summary>
         private static readonly int TIMEOUT = 5000;
-        private static readonly string LOCATION = "http://www.cylenix.example/sensors/";
+        /// <summary>
+        /// The server address, from the appSettings key SensorServerLocation of the program's settings.
+        /// </summary>
+        private static readonly string LOCATION = ConfigurationManager.AppSettings["SensorServerLocation"] ?? "http://www.cylenix.example/sensors/";
+        private static readonly string IMAGESFOLDERNAME = "images/";
         private static readonly string VERSIONFILENAME = "version";
         /// <summary>
         /// Every language file is downloaded, not only the one for the current language.
@@ -204,8 +209,7 @@ namespace MKB2.src.gui.sensorlistreader {
 
             if (!imageCached) {
                 WebClient myWebClient = new WebClient();
-                // The source address is built from the local images folder, not from LOCATION.
-                myWebClient.DownloadFile(Path.Combine(SensorListLocalCacheHelper.Instance.GetImagesFolder(), imageFilename), localImageCacheFile);
+                myWebClient.DownloadFile(LOCATION + IMAGESFOLDERNAME + imageFilename, localImageCacheFile);
             }
 
             return localImageCacheFile;
