@@ -16,6 +16,19 @@ namespace MKB2.Tests
             return mkb;
         }
 
+        /// <summary>
+        /// Only the incoming strand pulls along the measure direction Right or against Left.
+        /// </summary>
+        private static Mkb NewSingleSidedMkbWithTension50(MeasureDirectionType measureDirectionType)
+        {
+            Mkb mkb = NewMkb();
+            mkb.MeasureDirectionType = measureDirectionType;
+            mkb.Storage = Storage.singleSided;
+            mkb.RollWeight = 0;
+            mkb.Tension = 50;
+            return mkb;
+        }
+
         [Fact]
         public void ForcesPerSensorFollowTensionWeightStorageAndAngles()
         {
@@ -83,12 +96,7 @@ namespace MKB2.Tests
         [Fact]
         public void GainFollowsSensorFactorNominalForceAndOutputVoltage()
         {
-            Mkb mkb = NewMkb();
-            mkb.MeasureDirectionType = MeasureDirectionType.Right;
-            mkb.Storage = Storage.singleSided;
-            mkb.RollWeight = 0;
-            mkb.OutgoingAngle.Value = -90;
-            mkb.Tension = 50;
+            Mkb mkb = NewSingleSidedMkbWithTension50(MeasureDirectionType.Right);
 
             // 1.5 mV/V * 10 V * 50 N / 100 N = 7.5 mV; 10 V / 7.5 mV = 1333.33
             Assert.Equal(7.5, mkb.DifferentialSensorSignal, 6);
@@ -104,12 +112,7 @@ namespace MKB2.Tests
         [Fact]
         public void BusboxCountsScaleClampAndShowUnsigned()
         {
-            Mkb mkb = NewMkb();
-            mkb.MeasureDirectionType = MeasureDirectionType.Left;
-            mkb.Storage = Storage.singleSided;
-            mkb.RollWeight = 0;
-            mkb.OutgoingAngle.Value = -90;
-            mkb.Tension = 50;
+            Mkb mkb = NewSingleSidedMkbWithTension50(MeasureDirectionType.Left);
 
             // -50 N of 100 N nominal is -10240 counts; unsigned that is 65536 - 10240.
             Assert.Equal(-50, mkb.TotalForce, 6);
