@@ -61,9 +61,9 @@ namespace MKB2.src.gui
                 if (be != null)
                 {
                     be.UpdateSource();
-                    // Refreshes the text from the source after the push, so any change made by the
-                    // source or a converter shows at once.
-                    be.UpdateTarget();
+                    // Refreshes the text from the source only when the push left no validation
+                    // error, so a valid change shows at once and invalid input stays visible.
+                    if (!Validation.GetHasError(tb)) be.UpdateTarget();
                 }
             }
         }
