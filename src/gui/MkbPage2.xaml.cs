@@ -79,8 +79,9 @@ namespace MKB2.src.gui
         #region GetSensorList
         /// <summary>
         /// Loads the localized sensorlist.
-        /// The local-file cache saved in the user space is only considered when checking for it is enabled;
-        /// otherwise the pre-defined local sensor list is loaded.
+        /// The local-file cache saved in the user space is used when its version is newer than the
+        /// pre-defined local sensor list's; otherwise, or when the cache is missing or unreadable,
+        /// the pre-defined local sensor list is loaded.
         /// </summary>
         /// <returns></returns>
         private SensorList GetSensorList()
@@ -97,7 +98,7 @@ namespace MKB2.src.gui
             ISensorListReader resourcesSensorListReader = new ResourcesSensorListReader();
             int resourcesVersion = resourcesSensorListReader.GetVersion();
 
-            if (checkForLocalCacheVersion)
+            if (localCacheVersion == -1)
             {
                 try
                 {
