@@ -39,5 +39,31 @@ namespace MKB2.Tests
             Assert.Equal(widths, cidFont.Elements.GetArray("/W").ToString());
             System.IO.File.Delete(path);
         }
+
+        /// <summary>
+        /// Draws names with level-2 characters (圳, 鑫; 嵜, 颯) and reads back the codes written to
+        /// page 1: a character the font does not list would be left out.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "深圳市鑫源", "<6DF157335E02946B6E90>")]
+        [InlineData(true, "山嵜颯太", "<5C715D5C98AF592A>")]
+        public void LevelTwoCharactersAreDrawn(bool japanese, string text, string codes)
+        {
+            File file = new File(new org.pdfclown.bytes.Stream(typeof(CJKFont).Assembly.GetManifestResourceStream("MKB2.resources.pdf.template.pdf")));
+            PrimitiveComposer composer = new PrimitiveComposer(file.Document.Pages[0]);
+            composer.SetFont(japanese ? CJKFont.loadJapanese(file.Document) : CJKFont.loadChineseSimplified(file.Document), 11);
+            BlockComposer block = new BlockComposer(composer);
+            block.Begin(new System.Drawing.RectangleF(50, 50, 200, 21), XAlignmentEnum.Left, YAlignmentEnum.Top);
+            block.ShowText(text);
+            block.End();
+            composer.Flush();
+            string path = System.IO.Path.GetTempFileName();
+            file.Save(path, SerializationModeEnum.Incremental);
+
+            PdfArray contents = PdfReader.Open(path, PdfDocumentOpenMode.Import).Pages[0].Contents;
+            string drawn = System.Text.Encoding.ASCII.GetString(contents.Elements.GetDictionary(contents.Elements.Count - 1).Stream.UnfilteredValue);
+            Assert.Contains(codes + " Tj", drawn);
+            System.IO.File.Delete(path);
+        }
     }
 }
