@@ -460,8 +460,7 @@ namespace MKB2.src.gui
       }
 
       // For Chinese and Japanese the values are also drawn as page content, using an embedded CJK
-      // font. Field values are still set above, so each value may appear twice: once in the field
-      // and once drawn. The rectangles are x, y, width and height in PDF points, with y counted
+      // font. The rectangles are x, y, width and height in PDF points, with y counted
       // from the top because of PrimitiveComposer. They are fitted to the language-specific
       // template, so a change in the template layout means changing these numbers.
       if (language == MkbLanguage.Chinese)
