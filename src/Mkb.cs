@@ -555,10 +555,10 @@ namespace MKB2.src {
         /// </summary>
         private void CalculateMeasureAngleWithForceDirectionAndUpdateForces() {
             var incomingAngle = this.incomingAngle.Value;
-            var outgoingAngle = this.outgoingAngle.Value + 180;
+            var outgoingAngle = (this.outgoingAngle.Value + 180) % 360;
 
-            // Only negative angles are raised here. Values of 360 and above are left to the modulo
-            // below.
+            // The modulo brings values of 360 and above into range before the comparison below;
+            // negative angles are raised here.
             while(outgoingAngle < 0) {
                 outgoingAngle += 360;
             }

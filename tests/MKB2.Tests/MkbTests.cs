@@ -67,6 +67,11 @@ namespace MKB2.Tests
             // The derived angle is read-only.
             mkb.MeasureAngle.Value = 10;
             Assert.Equal(180, mkb.MeasureAngle.Value, 6);
+
+            // An outgoing 270, as a setup file may hold, is the same strand as -90.
+            mkb.IncomingAngle.Value = 0;
+            mkb.OutgoingAngle.Value = 270;
+            Assert.Equal(315, mkb.MeasureAngle.Value, 6);
         }
 
         [Fact]
