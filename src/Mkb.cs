@@ -414,9 +414,13 @@ namespace MKB2.src {
         }
 
         /// <summary>
-        /// Note the argument order: upper limit first, then lower.
+        /// Note the argument order: upper limit first, then lower. A NaN becomes 0.
         /// </summary>
         private double LimitValue(double value, double upperLimit, double lowerLimit) {
+            if(double.IsNaN(value)) {
+                return 0;
+            }
+
             if(value > upperLimit) {
                 return upperLimit;
             }
@@ -484,8 +488,8 @@ namespace MKB2.src {
             }
 
             // Convert.ToInt32 rounds to the nearest integer, and halves go to the even neighbour.
-            // A NaN, such as 0 force with a nominal value of 0, passes LimitValue unchanged and
-            // makes this call throw.
+            // A NaN, such as 0 force with a nominal value of 0, was made 0 by LimitValue and is
+            // flagged.
             BusboxTotalForceS = Convert.ToInt32(busboxTotalForce);
             BusboxWebTensionPortionS = Convert.ToInt32(busboxWebTensionPortion);
             BusboxRollWeightPortionS = Convert.ToInt32(busboxRollWeightPortion);

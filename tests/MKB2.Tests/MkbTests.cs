@@ -140,6 +140,11 @@ namespace MKB2.Tests
             Assert.Equal(-32768, mkb.BusboxTotalForceS);
             Assert.Equal(32768, mkb.BusboxTotalForceU);
             Assert.True(mkb.LimitBusboxTotalForce);
+
+            // No force on a nominal force of 0 gives 0 counts instead of throwing.
+            mkb.Tension = 0;
+            mkb.SensorNominalPower = 0;
+            Assert.Equal(0, mkb.BusboxTotalForceS);
         }
     }
 }
