@@ -41,6 +41,10 @@ namespace MKB2.Tests {
             string versionFile = SensorListLocalCacheHelper.Instance.GetVersionFile();
             string before = File.Exists(versionFile) ? File.ReadAllText(versionFile) : null;
             try {
+                // A web update that fails (nothing listens on the settings' port) leaves the
+                // version file closed, so it can be written again.
+                Assert.Throws<WebException>(() => new HttpUpdateLocalCacheSensorList().UpdateLocalCacheSensorListFromWeb());
+                Directory.Delete(SensorListLocalCacheHelper.Instance.GetVersionFolder(-1), true);
                 File.WriteAllText(versionFile, "7");
                 Assert.Equal(7, new LocalCacheSensorListReader().GetVersion());
             } finally {

@@ -74,24 +74,25 @@ namespace MKB2.src.gui.sensorlistreader {
                 // FileMode.Create empties the version file right away; if a later step throws, it
                 // is left empty and the local reader's int.Parse fails on it.
                 StreamWriter srTmp = new StreamWriter(newFile);
+                try {
+                    String versionFolder = SensorListLocalCacheHelper.Instance.GetVersionFolder(myVersion);
+                    String imagesFolder = SensorListLocalCacheHelper.Instance.GetImagesFolder();
 
-                String versionFolder = SensorListLocalCacheHelper.Instance.GetVersionFolder(myVersion);
-                String imagesFolder = SensorListLocalCacheHelper.Instance.GetImagesFolder();
+                    // Data files must be downloaded before reading, because ReadLocalizedDataFile
+                    // opens the local copy.
+                    DownloadDataFiles(versionFolder);
 
-                // Data files must be downloaded before reading, because ReadLocalizedDataFile
-                // opens the local copy.
-                DownloadDataFiles(versionFolder);
+                    SensorList sensorList = ReadLocalizedDataFile(versionFolder);
 
-                SensorList sensorList = ReadLocalizedDataFile(versionFolder);
+                    DownloadImagesToLocalCache(sensorList, imagesFolder);
 
-                DownloadImagesToLocalCache(sensorList, imagesFolder);
-
-                // Write data to version file and close
-                srTmp.Write(myVersion);
-                srTmp.Close();
-
-                // Close version file
-                newFile.Close();
+                    // Write data to version file
+                    srTmp.Write(myVersion);
+                } finally {
+                    // Close the writer and the version file, also when a step above throws
+                    srTmp.Close();
+                    newFile.Close();
+                }
             }
         }
         /// <summary>
