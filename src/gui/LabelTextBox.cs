@@ -73,15 +73,15 @@ namespace MKB2.src.gui
         /// </summary>
         void ValidateControl(object sender, ValidationErrorEventArgs args)
         {
-            // Any removed error clears the flag even if other errors remain, since no count is
-            // kept.
+            // A removed error clears the flag only when no other error remains, since WPF adds a
+            // new error before it removes the old one.
             if (args.Action == ValidationErrorEventAction.Added)
             {
                 this.hasError = true;
             }
             else
             {
-                this.hasError = false;
+                this.hasError = Validation.GetHasError(this);
             }
         }
 
