@@ -52,6 +52,8 @@ namespace MKB2.src.gui.sensorlistreader {
             HttpWebResponse responseVersion = (HttpWebResponse) requestVersion.GetResponse();
             StreamReader srVersion = new StreamReader(responseVersion.GetResponseStream());
             String value = srVersion.ReadToEnd();
+            srVersion.Close();
+            responseVersion.Close();
             // The response must be a bare integer; anything else makes int.Parse throw.
             int version = int.Parse(value);
 
@@ -103,12 +105,11 @@ namespace MKB2.src.gui.sensorlistreader {
             Localization loc = Localization.Instance;
             String fileName = loc.DataProvider.Document.SelectSingleNode(loc.DataProvider.XPath + "/Properties/SensorsDataFilePath").InnerText;
 
-            FileStream fsData = new FileStream(Path.Combine(localCacheFolder,fileName), FileMode.Open);
-
-            XmlSerializer serializerData = new XmlSerializer(typeof(SensorList));
-            SensorList sensorList = serializerData.Deserialize(fsData) as SensorList;
-
-            fsData.Close();
+            SensorList sensorList;
+            using (FileStream fsData = new FileStream(Path.Combine(localCacheFolder,fileName), FileMode.Open)) {
+                XmlSerializer serializerData = new XmlSerializer(typeof(SensorList));
+                sensorList = serializerData.Deserialize(fsData) as SensorList;
+            }
 
             return sensorList;
         }

@@ -43,11 +43,10 @@ namespace MKB2.src.gui.sensorlistreader {
             SensorList sensorList = null;
             lock (SensorListLocalCacheHelper.Instance.SensorListLocalCacheLockObject) {
                 // lock so only one thread can read this until get fileremoved from cache
-                FileStream fsData = new FileStream(filePath, FileMode.Open);
-
-                XmlSerializer serializerData = new XmlSerializer(typeof(SensorList));
-                sensorList = serializerData.Deserialize(fsData) as SensorList;
-                fsData.Close();
+                using (FileStream fsData = new FileStream(filePath, FileMode.Open)) {
+                    XmlSerializer serializerData = new XmlSerializer(typeof(SensorList));
+                    sensorList = serializerData.Deserialize(fsData) as SensorList;
+                }
             }
 
 

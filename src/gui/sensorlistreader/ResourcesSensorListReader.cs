@@ -21,6 +21,7 @@ namespace MKB2.src.gui.sensorlistreader {
 
             XmlSerializer serializerData = new XmlSerializer(typeof(SensorList));
             SensorList sensorList = serializerData.Deserialize(srData) as SensorList;
+            srData.Close();
 
             // Crete new file path for images
             foreach(Sensor tmp in sensorList.Items) {
@@ -59,6 +60,7 @@ namespace MKB2.src.gui.sensorlistreader {
             // Throws if the embedded version resource is missing, because the stream is then null.
             StreamReader srVersion = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(GetResourcesSensorPath() + "version"));
             int result = int.Parse(srVersion.ReadToEnd());
+            srVersion.Close();
             return result;
         }
     }
