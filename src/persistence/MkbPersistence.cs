@@ -81,15 +81,14 @@ namespace MKB2.src.persistence
         public void Deserialize(string filename, Mkb mkb)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(MkbPersistence));
-            FileStream inputFile = new FileStream(filename, FileMode.Open);
-
-            // DTDs are prohibited and no resolver is set, so a file cannot pull in external
-            // entities or expand entity definitions.
-            XmlReader reader = XmlReader.Create(inputFile, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-            MkbPersistence mkbPersistence = (MkbPersistence)serializer.Deserialize(reader);
-            ConvertMkbPersistenceToMkb(mkbPersistence, mkb);
-
-            inputFile.Close();
+            using (FileStream inputFile = new FileStream(filename, FileMode.Open))
+            {
+                // DTDs are prohibited and no resolver is set, so a file cannot pull in external
+                // entities or expand entity definitions.
+                XmlReader reader = XmlReader.Create(inputFile, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+                MkbPersistence mkbPersistence = (MkbPersistence)serializer.Deserialize(reader);
+                ConvertMkbPersistenceToMkb(mkbPersistence, mkb);
+            }
         }
 
         private void ConvertMkbToMkbPersistence(Mkb mkb, MkbPersistence mkbPersistence)
