@@ -225,6 +225,9 @@ namespace MKB2.src.gui
             // mounting filter applied.
             List<Sensor> ret = sl.Items.OrderBy(s => s.Id).ToList();
             sensorList = ret;
+            SensorListSource = "L";
+            SensorListVersion = new ResourcesSensorListReader().GetVersion();
+            FirePropertyChanged("ContainsSensors");
             FirePropertyChanged("SensorList");
         }
 
