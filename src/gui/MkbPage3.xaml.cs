@@ -67,7 +67,9 @@ namespace MKB2.src.gui {
 		    }
 	
 		    // save file to temp folder...
-		    FillAndSavePdfFile(fileName);
+		    if (!FillAndSavePdfFile(fileName)) {
+			    return;
+		    }
 
 		    // send print command...
 		    var proc = new Process {
@@ -81,7 +83,7 @@ namespace MKB2.src.gui {
 		    // With UseShellExecute and the "print" verb, the file association decides which
 		    // program prints the PDF, so printing fails if no PDF handler registers that verb.
 		    proc.Start();
-
+		    proc.Dispose();
 	    }
 
 	    #endregion
@@ -99,29 +101,28 @@ namespace MKB2.src.gui {
 	    }
 
 	    /// <summary>
-	    /// Failures are reported here and not rethrown, so callers such as PrintForm and the e-mail
-	    /// handler carry on after a failed save and act on a missing or stale file.
+	    /// Failures are reported here and not rethrown; false tells callers such as PrintForm and
+	    /// the e-mail handler that no file was saved, so they stop.
 	    /// </summary>
-	    private void FillAndSavePdfFile(string fullFilename) {
+	    private bool FillAndSavePdfFile(string fullFilename) {
 		    try {
 
-			    Stream pdfTemplateStream = GetPdfTemplateStream();
+			    // The template stream is closed whether filling and saving succeed or throw.
+			    using (Stream pdfTemplateStream = GetPdfTemplateStream()) {
+				    var jpegBitmapEncoder = myTmpAngleDisplayUC.GetAngleDisplayAsJpeg(1.0f);
 
-			    var jpegBitmapEncoder = myTmpAngleDisplayUC.GetAngleDisplayAsJpeg(1.0f);
-			    
-                var mkbPdfCreator = new MkbPdfCreator(myFormData, myMkb, mySelectedSensor, jpegBitmapEncoder,Localization.Instance.SelectedLanguage);
+				    var mkbPdfCreator = new MkbPdfCreator(myFormData, myMkb, mySelectedSensor, jpegBitmapEncoder,Localization.Instance.SelectedLanguage);
 
-                mkbPdfCreator.FillPdfTemplate(pdfTemplateStream);
+				    mkbPdfCreator.FillPdfTemplate(pdfTemplateStream);
 
-			    mkbPdfCreator.SavePdfFile(fullFilename);
-			    // The template stream is closed only on success; if filling or saving throws, the
-			    // catch shows the error and the stream stays open.
-			    pdfTemplateStream.Close();
+				    mkbPdfCreator.SavePdfFile(fullFilename);
+			    }
+			    return true;
 
 		    } catch(Exception ex) {
 
 			    MessageBox.Show(Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page3/Error/SavePdfError").InnerText + "\n\n" + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                
+			    return false;
 		    }
 	    }
 	    #endregion
@@ -146,8 +147,8 @@ namespace MKB2.src.gui {
         private string GetPdfFilename()
         {
             // Builds "<company> yy-MM-dd.pdf", e.g. "Acme 24-03-05.pdf"; an empty company gives "
-            // 24-03-05.pdf".
-            return new StringBuilder().Append(myFormData.Company)
+            // 24-03-05.pdf". Characters not allowed in a file name, such as a slash, become "_".
+            return new StringBuilder().Append(String.Join("_", (myFormData.Company ?? "").Split(Path.GetInvalidFileNameChars())))
                 .Append(" ")  
                 .Append(DateTime.Now.ToString("yy-MM-dd"))
                 .Append(".pdf").ToString();
@@ -162,7 +163,9 @@ namespace MKB2.src.gui {
 			    }
 
 			    // save pdf to a temp folder...
-			    FillAndSavePdfFile(fileName);
+			    if (!FillAndSavePdfFile(fileName)) {
+				    return;
+			    }
 
 			    // open mail default mail client with attachment and prefilled mail address... 
 
