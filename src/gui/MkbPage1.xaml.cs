@@ -370,10 +370,8 @@ namespace MKB2.src.gui
      
             VistaOpenFileDialog openFileDialog = new VistaOpenFileDialog();
             openFileDialog.FileName = "";
-            // The open filter uses the literal extension mkb, which has to match the FILEEXTENSION
-            // that Save writes.
-            openFileDialog.DefaultExt = ".mkb";
-            openFileDialog.Filter = "MKB|*.mkb";
+            openFileDialog.DefaultExt = "." + PersistenceHelper.FILEEXTENSION;
+            openFileDialog.Filter = "MKB|*." + PersistenceHelper.FILEEXTENSION;
 
 
             Nullable<bool> result = openFileDialog.ShowDialog();
