@@ -223,8 +223,7 @@ namespace MKB2.src.gui
             SensorList sl = (new ResourcesSensorListReader()).ReadLocalizedSensorList();
             // Every sensor from the resources list is shown, sorted by Id, with no force or
             // mounting filter applied.
-            List<Sensor> ret = sl.Items.OrderBy(s => s.Id).ToList();
-            sensorList = ret;
+            sensorList = sl.Items.OrderBy(s => s.Id).ToList();
             SensorListSource = "L";
             SensorListVersion = new ResourcesSensorListReader().GetVersion();
             FirePropertyChanged("ContainsSensors");

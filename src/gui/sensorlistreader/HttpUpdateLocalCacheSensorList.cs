@@ -69,7 +69,7 @@ namespace MKB2.src.gui.sensorlistreader {
         public void UpdateLocalCacheSensorListFromWeb() {
             lock (SensorListLocalCacheHelper.Instance.SensorListLocalCacheLockObject) {
                 // Create the internet cache
-                string tmpOfficeList = TmpDirHelper.GetTmpDir();
+                TmpDirHelper.GetTmpDir();
 
                 // Create the version file
                 FileStream newFile = new FileStream(SensorListLocalCacheHelper.Instance.GetVersionFile(), FileMode.Create, FileAccess.Write, FileShare.None);

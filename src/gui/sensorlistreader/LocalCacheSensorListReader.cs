@@ -53,12 +53,10 @@ namespace MKB2.src.gui.sensorlistreader {
             // Crete new file path for images
             foreach (Sensor tmp in sensorList.Items) {
                 if (!String.IsNullOrEmpty(tmp.ImagePath)) {
-                    String newPath = Path.Combine(imagesFolder, tmp.ImagePath);
-                    tmp.ImagePath = newPath;
+                    tmp.ImagePath = Path.Combine(imagesFolder, tmp.ImagePath);
                 }
                 if (!String.IsNullOrEmpty(tmp.ExampleImage)) {
-                    String newPath = Path.Combine(imagesFolder, tmp.ExampleImage);
-                    tmp.ExampleImage = newPath;
+                    tmp.ExampleImage = Path.Combine(imagesFolder, tmp.ExampleImage);
                 }
 
                 // just to be sure and ready to refactor in the Localization Editor
