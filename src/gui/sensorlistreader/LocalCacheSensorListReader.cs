@@ -51,17 +51,17 @@ namespace MKB2.src.gui.sensorlistreader {
 
 
             // Crete new file path for images
-            foreach (Sensor tmp in sensorList.Items) {
-                if (!String.IsNullOrEmpty(tmp.ImagePath)) {
-                    tmp.ImagePath = Path.Combine(imagesFolder, tmp.ImagePath);
+            foreach (Sensor sensor in sensorList.Items) {
+                if (!String.IsNullOrEmpty(sensor.ImagePath)) {
+                    sensor.ImagePath = Path.Combine(imagesFolder, sensor.ImagePath);
                 }
-                if (!String.IsNullOrEmpty(tmp.ExampleImage)) {
-                    tmp.ExampleImage = Path.Combine(imagesFolder, tmp.ExampleImage);
+                if (!String.IsNullOrEmpty(sensor.ExampleImage)) {
+                    sensor.ExampleImage = Path.Combine(imagesFolder, sensor.ExampleImage);
                 }
 
                 // just to be sure and ready to refactor in the Localization Editor
-                tmp.Name = tmp.Name.Trim();
-                tmp.ProductText = tmp.ProductText.Trim();
+                sensor.Name = sensor.Name.Trim();
+                sensor.ProductText = sensor.ProductText.Trim();
             }
 
 

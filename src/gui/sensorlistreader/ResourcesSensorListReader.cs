@@ -24,19 +24,19 @@ namespace MKB2.src.gui.sensorlistreader {
             srData.Close();
 
             // Crete new file path for images
-            foreach(Sensor tmp in sensorList.Items) {
-                if (!String.IsNullOrEmpty(tmp.ImagePath)) {
+            foreach(Sensor sensor in sensorList.Items) {
+                if (!String.IsNullOrEmpty(sensor.ImagePath)) {
                     // Image paths become resource-relative paths under the configured images path,
                     // not file system paths.
-                    tmp.ImagePath = loc.DataProvider.Document.SelectSingleNode(loc.DataProvider.XPath + "/Properties/SensorsImagesPath").InnerText + "/" + tmp.ImagePath;
+                    sensor.ImagePath = loc.DataProvider.Document.SelectSingleNode(loc.DataProvider.XPath + "/Properties/SensorsImagesPath").InnerText + "/" + sensor.ImagePath;
                 }
-                if (!String.IsNullOrEmpty(tmp.ExampleImage)) {
-                    tmp.ExampleImage = loc.DataProvider.Document.SelectSingleNode(loc.DataProvider.XPath + "/Properties/SensorsImagesPath").InnerText + "/" + tmp.ExampleImage;
+                if (!String.IsNullOrEmpty(sensor.ExampleImage)) {
+                    sensor.ExampleImage = loc.DataProvider.Document.SelectSingleNode(loc.DataProvider.XPath + "/Properties/SensorsImagesPath").InnerText + "/" + sensor.ExampleImage;
                 }
 
                 // just to be sure and ready to refactor in the Localization Editor
-                tmp.Name = tmp.Name.Trim();
-                tmp.ProductText = tmp.ProductText.Trim();
+                sensor.Name = sensor.Name.Trim();
+                sensor.ProductText = sensor.ProductText.Trim();
             }
 
             return sensorList;
