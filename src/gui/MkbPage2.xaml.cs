@@ -35,7 +35,7 @@ namespace MKB2.src.gui
             set
             {
                 myUpdateInProgress = value;
-                FirePropertyChanged("UpdateInProgress"); ;
+                FirePropertyChanged("UpdateInProgress");
             }
         }
 
@@ -292,7 +292,7 @@ namespace MKB2.src.gui
                         // update runs.
                         if (webversion > localCacheVersion && webversion > resourcesVersion)
                         {
-                            UpdatingText = Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page2/Label/LoadingSensorsFromWeb").InnerText; ;
+                            UpdatingText = Localization.Instance.DataProvider.Document.SelectSingleNode(Localization.Instance.DataProvider.XPath + "/Page2/Label/LoadingSensorsFromWeb").InnerText;
                             httpUpdateLocalCacheSensorList.UpdateLocalCacheSensorListFromWeb();
                             localCacheVersion = localCacheSensorListReader.GetVersion();
 

@@ -97,7 +97,7 @@ namespace MKB2.src.gui {
 		    // e.g. "/res/report.pdf" becomes "MKB2.res.report.pdf"; an unknown name yields a null
 		    // stream.
 		    string resourceName = "MKB2" + pdfTemplatePath.Replace("/", ".");
-		    return assembly.GetManifestResourceStream(resourceName); ;
+		    return assembly.GetManifestResourceStream(resourceName);
 	    }
 
 	    /// <summary>

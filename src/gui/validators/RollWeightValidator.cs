@@ -10,7 +10,7 @@ namespace MKB2.src.gui.validators {
     public class RollWeightValidator : ValidationRule {
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo) {
-            ValidationResult myResult = new ValidationResult(true, null); ;
+            ValidationResult myResult = new ValidationResult(true, null);
             string stringVal = (string) value;
             double tmpValue = 0;
 

@@ -9,7 +9,7 @@ namespace MKB2.src.gui.validators {
     class TensionValidator : ValidationRule {
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo) {
-            ValidationResult myResult = new ValidationResult(true, null); ;
+            ValidationResult myResult = new ValidationResult(true, null);
             string stringVal = (string) value;
             double tmpValue = 0;
 
